@@ -2,6 +2,7 @@
 // the store server is an HttpListener on 127.0.0.1. One class, so the tests run one at a time.
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -9,6 +10,7 @@ using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static ObjController.tipoRestultado;
 
 public class JuegoTests : IDisposable
 {
@@ -63,6 +65,13 @@ public class JuegoTests : IDisposable
 		return e;
 	}
 
+	// The store 7 accepted before, with these prizes for today.
+	Escena Aceptada (string premios = "")
+	{
+		Guardar (Datos (premios, "null"));
+		return Iniciar ();
+	}
+
 	static void Correr (float segundos, float paso = 0.1f)
 	{
 		for (float t = 0; t < segundos; t += paso)
@@ -78,6 +87,44 @@ public class JuegoTests : IDisposable
 		}
 	}
 
+	// The local hour the game reads, through TZ: Etc/GMT-N is N hours ahead of UTC.
+	static void Hora (int hora)
+	{
+		int n = (hora - DateTime.UtcNow.Hour + 24) % 24;
+		n = n > 14 ? n - 24 : n;
+		Environment.SetEnvironmentVariable ("TZ", "Etc/GMT" + (n > 0 ? "-" : "+") + Math.Abs (n));
+		TimeZoneInfo.ClearCachedData ();
+	}
+
+	static int Aparece (Escena e, ObjController.tipoRestultado tipo)
+	{
+		for (int n = 0; n < 400; n++, Engine.Frame (0.05f)) {
+			int i = Array.FindIndex (e.App.Personajes, p => p.GetComponent<RawImage> ().enabled && p.GetComponent<Button> ().enabled && p.GetComponent<ObjController> ().Tipo == tipo);
+			if (i >= 0)
+				return i;
+		}
+		throw new Exception ("No apareció un personaje " + tipo);
+	}
+
+	static void Jugar (Escena e, bool puntos)
+	{
+		e.Tocar ("menu", "");
+		e.Tocar ("jugar", "2");
+		if (puntos)
+			e.Tocar ("tocar", Aparece (e, Correcto).ToString ());
+		for (int n = 0; n < 400 && e.Ventana != e.Menu.WindowPremios; n++)
+			Engine.Frame (0.1f);
+	}
+
+	static string Premio (Escena e, bool puntos)
+	{
+		Jugar (e, puntos);
+		string premio = e.App.Premios.Single (p => p.GetComponent<RawImage> ().enabled).name;
+		Correr (2);
+		e.Tocar ("codigo", "123456");
+		return premio;
+	}
+
 	[Fact]
 	public void InicioMuestraElSplashLaFechaYGuardaLasSucursales ()
 	{
@@ -86,5 +133,166 @@ public class JuegoTests : IDisposable
 		Assert.StartsWith ("Fecha y Hora: " + DateTime.Now.ToString ("dd/MM/yyyy"), e.Data.Configuracion.transform.Find ("now").GetComponent<Text> ().text);
 		Hasta (() => File.ReadAllText (Archivo) != string.Empty);
 		Assert.Equal (2, JsonUtility.FromJson<DataClass> (File.ReadAllText (Archivo)).Sucursales.Length);
+	}
+
+	[Fact]
+	public void ConArchivoGuardadoLoLeeSinDescargar ()
+	{
+		Guardar (Datos ());
+		Escena e = Iniciar ();
+		Assert.Equal (2, e.Data.Data.Sucursales.Length);
+		Assert.Equal (0, pedidos);
+	}
+
+	[Theory]
+	[InlineData ("404 Page Not Found")]
+	[InlineData (null)]
+	public void SinRespuestaValidaLeeElArchivoGuardado (string cuerpo)
+	{
+		respuesta = () => {
+			Guardar (Datos ());
+			return cuerpo;
+		};
+		Escena e = Iniciar ();
+		Hasta (() => pedidos > 0);
+		if (cuerpo == null)
+			Correr (8);
+		Hasta (() => e.Data.Data.Sucursales.Length > 0);
+		Assert.Equal (2, e.Data.Data.Sucursales.Length);
+	}
+
+	[Fact]
+	public void BuscarMuestraElNombreSoloDeUnaSucursalConocida ()
+	{
+		Guardar (Datos ());
+		Escena e = Iniciar ();
+		e.Tocar ("sucursal", "9");
+		Assert.Equal ("Nueve", e.Data.TxtSucursal.text);
+		foreach (string nro in new[] { "", "0", "5" }) {
+			e.Tocar ("sucursal", nro);
+			Assert.Equal (string.Empty, e.Data.TxtSucursal.text);
+		}
+	}
+
+	[Fact]
+	public void AceptarDejaSoloEsaSucursalYLaRecuerdaAlReiniciar ()
+	{
+		Guardar (Datos ());
+		Escena e = Iniciar ();
+		foreach (string nro in new[] { "", "5" }) {
+			e.Tocar ("sucursal", nro);
+			e.Tocar ("aceptar", "");
+			Assert.True (Escena.EnPantalla (e.Data.Configuracion));
+			Assert.DoesNotContain (null, e.Data.Data.Sucursales);
+			Assert.Equal (Datos (), File.ReadAllText (Archivo));
+		}
+		e.Tocar ("sucursal", "7");
+		e.Tocar ("aceptar", "");
+		Assert.False (Escena.EnPantalla (e.Data.Configuracion));
+		Assert.Equal (7, e.App.NroSucursalActiva);
+		Assert.Equal (Datos ("", "null"), File.ReadAllText (Archivo));
+		e = Iniciar ();
+		Assert.False (Escena.EnPantalla (e.Data.Configuracion));
+		Assert.Equal (7, e.App.NroSucursalActiva);
+	}
+
+	[Fact]
+	public void ElMenuIniciaElNivelYDetieneElJuegoBorrandoElPuntaje ()
+	{
+		Escena e = Aceptada ();
+		e.Tocar ("menu", "");
+		Assert.Same (e.Menu.WindowMenu, e.Ventana);
+		e.Tocar ("jugar", "2");
+		Assert.Same (e.Menu.WindowJuego, e.Ventana);
+		e.Tocar ("tocar", Aparece (e, Correcto).ToString ());
+		e.Tocar ("menu", "");
+		string tiempo = e.App.txtTiempo.text;
+		Correr (2);
+		Assert.Equal (tiempo, e.App.txtTiempo.text);
+		e.Tocar ("jugar", "2");
+		e.Tocar ("tocar", Aparece (e, Correcto).ToString ());
+		Assert.Equal ("20", e.App.txtResultado.text);
+	}
+
+	[Fact]
+	public void TocarSuma20OResta20SinBajarDeCeroConSuMarca ()
+	{
+		Escena e = Aceptada ();
+		e.Tocar ("menu", "");
+		e.Tocar ("jugar", "3");
+		Correr (0.3f);
+		Assert.DoesNotContain (e.App.Personajes, p => p.GetComponent<RawImage> ().enabled);
+		Correr (0.3f);
+		Assert.Single (e.App.Personajes, p => p.GetComponent<RawImage> ().enabled);
+		Assert.Equal ("29", e.App.txtTiempo.text);
+		e.Tocar ("tocar", Aparece (e, Incorrecto).ToString ());
+		Assert.Equal (string.Empty, e.App.txtResultado.text);
+		int i = Aparece (e, Correcto);
+		e.Tocar ("tocar", i.ToString ());
+		Assert.Equal ("20", e.App.txtResultado.text);
+		Assert.Same (e.App.Personajes [i].transform, e.App.RespuestaSI.transform.parent);
+		Assert.False (e.Tocar ("tocar", i.ToString ()));
+		Correr (0.6f);
+		Assert.Null (e.App.RespuestaSI.transform.parent);
+		i = Aparece (e, Incorrecto);
+		e.Tocar ("tocar", i.ToString ());
+		Assert.Equal ("0", e.App.txtResultado.text);
+		Assert.Same (e.App.Personajes [i].transform, e.App.RespuestaNO.transform.parent);
+	}
+
+	[Fact]
+	public void ElNivel1SoloMuestraLosPrimerosPersonajes ()
+	{
+		Escena e = Aceptada ();
+		e.Tocar ("menu", "");
+		e.Tocar ("jugar", "1");
+		for (int n = 0; n < 300; n++, Engine.Frame (0.1f))
+			Assert.DoesNotContain (e.App.Personajes.Skip (e.App.LimitePersonajesNivel1), p => p.GetComponent<RawImage> ().enabled);
+	}
+
+	[Fact]
+	public void AlTerminarMuestraElPuntajeUnPremioYLuegoElCodigo ()
+	{
+		Escena e = Aceptada ();
+		Jugar (e, true);
+		Assert.Same (e.Menu.WindowPremios, e.Ventana);
+		Assert.Equal ("20", e.App.txtResultadoFinal.text);
+		Assert.Single (e.App.Premios, p => p.GetComponent<RawImage> ().enabled);
+		Assert.False (e.App.inpCodigoVendedor.gameObject.activeSelf);
+		Correr (1.6f);
+		Assert.True (e.App.inpCodigoVendedor.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void FueraDeHorarioNoSaleUnPremioConStock ()
+	{
+		Hora (15);
+		Escena e = Aceptada ("\"mochila217\"");
+		for (int n = 0; n < 15; n++)
+			Assert.Equal ("Golosinas", Premio (e, true));
+	}
+
+	[Fact]
+	public void SinPuntosNadaYSoloConMotoEElSorteo15LaEntregaYLaQuita ()
+	{
+		Hora (20);
+		Escena e = Aceptada ("\"motoE\"");
+		Assert.Equal ("Golosinas", Premio (e, false));
+		for (int n = 0; n < 14; n++)
+			Assert.Equal ("Golosinas", Premio (e, true));
+		Assert.Equal ("MotoE", Premio (e, true));
+		Assert.DoesNotContain ("motoE", File.ReadAllText (Archivo));
+	}
+
+	[Fact]
+	public void SoloElCodigoDelVendedorVuelveAlSplash ()
+	{
+		Escena e = Aceptada ();
+		Jugar (e, false);
+		Correr (2);
+		e.Tocar ("codigo", "1");
+		Assert.Same (e.Menu.WindowPremios, e.Ventana);
+		e.Tocar ("codigo", "123456");
+		Assert.Same (e.Menu.WindowSplash, e.Ventana);
 	}
 }
