@@ -54,7 +54,7 @@ void Pantalla ()
 	Console.WriteLine ($"  {escena.Data.Configuracion.transform.Find ("now").GetComponent<Text> ().text} | sucursal: {escena.Data.TxtSucursal.text}");
 	Console.WriteLine ($"  tiempo: {app.txtTiempo.text} | resultado: {app.txtResultado.text} | final: {app.txtResultadoFinal.text}");
 	if (escena.Ventana == escena.Menu.WindowJuego) {
-		Console.WriteLine ("  personajes: " + string.Join (", ", Enumerable.Range (0, 12).Where (i => app.Personajes [i].GetComponent<RawImage> ().enabled)
+		Console.WriteLine ("  personajes: " + string.Join (", ", Enumerable.Range (0, app.Personajes.Length).Where (i => app.Personajes [i].GetComponent<RawImage> ().enabled)
 			.Select (i => i + " " + app.Personajes [i].GetComponent<ObjController> ().Tipo)));
 		Console.WriteLine ($"  SI: {Donde (app.RespuestaSI)} | NO: {Donde (app.RespuestaNO)}");
 	}

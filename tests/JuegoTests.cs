@@ -96,13 +96,13 @@ public class JuegoTests : IDisposable
 		TimeZoneInfo.ClearCachedData ();
 	}
 
-	static int Aparece (Escena e, ObjController.tipoRestultado tipo)
+	// Runs frames until a character of that type can be tapped, taps it through Escena; its index.
+	static int TocarUno (Escena e, ObjController.tipoRestultado tipo)
 	{
-		for (int n = 0; n < 400; n++, Engine.Frame (0.05f)) {
-			int i = Array.FindIndex (e.App.Personajes, p => p.GetComponent<RawImage> ().enabled && p.GetComponent<Button> ().enabled && p.GetComponent<ObjController> ().Tipo == tipo);
-			if (i >= 0)
-				return i;
-		}
+		for (int n = 0; n < 400; n++, Engine.Frame (0.05f))
+			for (int i = 0; i < e.App.Personajes.Length; i++)
+				if (e.App.Personajes [i].GetComponent<ObjController> ().Tipo == tipo && e.Tocar ("tocar", i.ToString ()))
+					return i;
 		throw new Exception ("No apareció un personaje " + tipo);
 	}
 
@@ -111,7 +111,7 @@ public class JuegoTests : IDisposable
 		e.Tocar ("menu", "");
 		e.Tocar ("jugar", "2");
 		if (puntos)
-			e.Tocar ("tocar", Aparece (e, Correcto).ToString ());
+			TocarUno (e, Correcto);
 		for (int n = 0; n < 400 && e.Ventana != e.Menu.WindowPremios; n++)
 			Engine.Frame (0.1f);
 	}
@@ -204,13 +204,13 @@ public class JuegoTests : IDisposable
 		Assert.Same (e.Menu.WindowMenu, e.Ventana);
 		e.Tocar ("jugar", "2");
 		Assert.Same (e.Menu.WindowJuego, e.Ventana);
-		e.Tocar ("tocar", Aparece (e, Correcto).ToString ());
+		TocarUno (e, Correcto);
 		e.Tocar ("menu", "");
 		string tiempo = e.App.txtTiempo.text;
 		Correr (2);
 		Assert.Equal (tiempo, e.App.txtTiempo.text);
 		e.Tocar ("jugar", "2");
-		e.Tocar ("tocar", Aparece (e, Correcto).ToString ());
+		TocarUno (e, Correcto);
 		Assert.Equal ("20", e.App.txtResultado.text);
 	}
 
@@ -225,17 +225,15 @@ public class JuegoTests : IDisposable
 		Correr (0.3f);
 		Assert.Single (e.App.Personajes, p => p.GetComponent<RawImage> ().enabled);
 		Assert.Equal ("29", e.App.txtTiempo.text);
-		e.Tocar ("tocar", Aparece (e, Incorrecto).ToString ());
+		TocarUno (e, Incorrecto);
 		Assert.Equal (string.Empty, e.App.txtResultado.text);
-		int i = Aparece (e, Correcto);
-		e.Tocar ("tocar", i.ToString ());
+		int i = TocarUno (e, Correcto);
 		Assert.Equal ("20", e.App.txtResultado.text);
 		Assert.Same (e.App.Personajes [i].transform, e.App.RespuestaSI.transform.parent);
 		Assert.False (e.Tocar ("tocar", i.ToString ()));
 		Correr (0.6f);
 		Assert.Null (e.App.RespuestaSI.transform.parent);
-		i = Aparece (e, Incorrecto);
-		e.Tocar ("tocar", i.ToString ());
+		i = TocarUno (e, Incorrecto);
 		Assert.Equal ("0", e.App.txtResultado.text);
 		Assert.Same (e.App.Personajes [i].transform, e.App.RespuestaNO.transform.parent);
 	}

@@ -40,7 +40,11 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public void StartCoroutine (IEnumerator rutina) => Engine.Step (rutina, true);
+		public void StartCoroutine (IEnumerator rutina)
+		{
+			if (Engine.Step (rutina))
+				Engine.rutinas.Add (rutina);
+		}
 
 		public void Invoke (string metodo, float segundos) => Engine.invokes.Add ((this, metodo, Engine.time + segundos));
 	}
@@ -158,7 +162,7 @@ namespace UnityEngine
 		internal static readonly List<MonoBehaviour> nuevos = new List<MonoBehaviour> ();
 		static readonly List<MonoBehaviour> iniciados = new List<MonoBehaviour> ();
 		internal static readonly List<(MonoBehaviour quien, string metodo, float cuando)> invokes = new List<(MonoBehaviour, string, float)> ();
-		static readonly List<IEnumerator> rutinas = new List<IEnumerator> ();
+		internal static readonly List<IEnumerator> rutinas = new List<IEnumerator> ();
 		internal static float time;
 
 		public static void NewScene ()
@@ -189,21 +193,19 @@ namespace UnityEngine
 				Call (i.quien, i.metodo);
 			}
 			foreach (IEnumerator r in rutinas.ToArray ())
-				Step (r, false);
+				if (!Step (r))
+					rutinas.Remove (r);
 		}
 
-		internal static void Step (IEnumerator rutina, bool nueva)
+		// One step of a coroutine; false once it has ended or thrown.
+		internal static bool Step (IEnumerator rutina)
 		{
-			bool sigue = false;
 			try {
-				sigue = rutina.MoveNext ();
+				return rutina.MoveNext ();
 			} catch (Exception e) {
 				Console.WriteLine (e);
+				return false;
 			}
-			if (nueva && sigue)
-				rutinas.Add (rutina);
-			else if (!nueva && !sigue)
-				rutinas.Remove (rutina);
 		}
 
 		static void Call (MonoBehaviour m, string metodo)
