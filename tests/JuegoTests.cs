@@ -1,6 +1,7 @@
 // Each test builds the scene with Escena in a new data folder and runs the stand-in's frames;
 // the store server is an HttpListener on 127.0.0.1. One class, so the tests run one at a time.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -162,6 +163,18 @@ public class JuegoTests : IDisposable
 	}
 
 	[Fact]
+	public void SinRespuestaNiArchivoVuelveAPedirYGuardaLaRespuesta ()
+	{
+		respuesta = () => pedidos == 0 ? null : Datos ();
+		Escena e = Iniciar ();
+		Hasta (() => pedidos > 0);
+		Correr (8);
+		Hasta (() => File.ReadAllText (Archivo) != string.Empty);
+		Assert.Equal (2, e.Data.Data.Sucursales.Length);
+		Assert.Equal (2, pedidos);
+	}
+
+	[Fact]
 	public void BuscarMuestraElNombreSoloDeUnaSucursalConocida ()
 	{
 		Guardar (Datos ());
@@ -270,16 +283,19 @@ public class JuegoTests : IDisposable
 			Assert.Equal ("Golosinas", Premio (e, true));
 	}
 
+	// Plays until a motoE came besides the 15th draws (90 games at most); each one given takes one out.
 	[Fact]
-	public void SinPuntosNadaYSoloConMotoEElSorteo15LaEntregaYLaQuita ()
+	public void SinPuntosNadaYConMotoESaleAlAzarYEnElSorteo15QuitandoUnaCadaVez ()
 	{
 		Hora (20);
-		Escena e = Aceptada ("\"motoE\"");
+		Escena e = Aceptada (string.Join (",", Enumerable.Repeat ("\"motoE\"", 90)));
 		Assert.Equal ("Golosinas", Premio (e, false));
-		for (int n = 0; n < 14; n++)
-			Assert.Equal ("Golosinas", Premio (e, true));
-		Assert.Equal ("MotoE", Premio (e, true));
-		Assert.DoesNotContain ("motoE", File.ReadAllText (Archivo));
+		List<string> premios = new List<string> ();
+		while (premios.Count < 90 && (premios.Count < 15 || premios.Count (p => p == "MotoE") <= premios.Count / 15))
+			premios.Add (Premio (e, true));
+		Assert.Equal ("MotoE", premios [14]);
+		Assert.True (premios.Count (p => p == "MotoE") > premios.Count / 15);
+		Assert.Equal (90 - premios.Count (p => p == "MotoE"), File.ReadAllText (Archivo).Split ("motoE").Length - 1);
 	}
 
 	[Fact]

@@ -294,11 +294,11 @@ public class AppController : MonoBehaviour
 
 		}
 		if (hayPremioPosible) {
-			premioSeleccionado = UnityEngine.Random.Range (0, probabilidad.Length - 1);
+			premioSeleccionado = UnityEngine.Random.Range (0, probabilidad.Length);
 
 			do {
 
-				premioSeleccionado = UnityEngine.Random.Range (0, probabilidad.Length - 1);
+				premioSeleccionado = UnityEngine.Random.Range (0, probabilidad.Length);
 			
 			} while(probabilidad[premioSeleccionado] == 0);
 
@@ -370,6 +370,7 @@ public class AppController : MonoBehaviour
 										d.Premios [i] = string.Empty;
 										Debug.Log ("Encontro premioB:" + d.Premios [i]);
 										flag = true;
+										break;
 									}
 								}
 

@@ -57,6 +57,8 @@ public class DataController : MonoBehaviour
 	IEnumerator getData ()
 	{
 		startWWWTimeOut = true;
+		wwwTimeOutCount = 0;
+		wwwTimeOutOk = false;
 		string url = PathData;
 		WWW www = new WWW (url);
 		Debug.Log ("GetData: " + www.url);
