@@ -363,18 +363,18 @@ public class AppController : MonoBehaviour
 								}	
 
 								Debug.Log ("busco premio:" + pSelecionado);
-								bool flag = false;
+								bool encontrado = false;
 								for (int i = 0; i < d.Premios.Length; i++) {
 									if (d.Premios [i] == pSelecionado) {
 										Debug.Log ("Encontro premioA:" + d.Premios [i]);
 										d.Premios [i] = string.Empty;
 										Debug.Log ("Encontro premioB:" + d.Premios [i]);
-										flag = true;
+										encontrado = true;
 										break;
 									}
 								}
 
-								if (!flag) {
+								if (!encontrado) {
 									indice = 0;
 								}
 							}
