@@ -59,8 +59,7 @@ public class DataController : MonoBehaviour
 		startWWWTimeOut = true;
 		wwwTimeOutCount = 0;
 		wwwTimeOutOk = false;
-		string url = PathData;
-		WWW www = new WWW (url);
+		WWW www = new WWW (PathData);
 		Debug.Log ("GetData: " + www.url);
 		while (!www.isDone) {
 			yield return www;
